@@ -21,7 +21,9 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Hosting;
 using Microsoft.AspNetCore.HttpsPolicy;
-using PQComplaintAPI.Models;
+using PQComplaintAPI.Common;
+using PQComplaintBL.DBModels;
+using Pomelo.EntityFrameworkCore.MySql.Infrastructure;
 
 namespace PQComplaintAPI
 {
@@ -42,6 +44,9 @@ namespace PQComplaintAPI
         public void ConfigureServices(IServiceCollection services)
         {
             services.AddControllers();
+            services.AddSharedInfrastructure(Configuration);
+            services.AddDbContext<PQComplaintDbContext>(ConfigureDbContext, ServiceLifetime.Transient);
+            services.AddScoped<TokenAuthFilter>();
 
             #region Enabling CORS
             //https://docs.microsoft.com/en-us/aspnet/core/security/cors?view=aspnetcore-3.1#enable-cors-with-middleware
@@ -97,6 +102,8 @@ namespace PQComplaintAPI
                 options.GroupNameFormat = "'v'VVV";
                 options.SubstituteApiVersionInUrl = true;
             });
+            services.AddSwaggerGen();
+            services.AddTransient<IConfigureOptions<SwaggerGenOptions>, ConfigureSwaggerOptions>();
             #endregion
         }
         #endregion
@@ -164,10 +171,22 @@ namespace PQComplaintAPI
         }
 
         /// <summary>
-        /// Passed to nothing in ConfigureServices, so no DbContext is registered with this
-        /// connection string here.
+        /// Registers PQComplaintDbContext on the DefaultConnection string: SQL Server, or MariaDB
+        /// when DatabaseProvider is "MariaDB". The context is transient, since every service
+        /// method disposes the connection it takes from its own context.
         /// </summary>
-        private void ConfigureDbContext(DbContextOptionsBuilder options) => options.UseSqlServer(Configuration.GetConnectionString("DefaultConnection"));
+        private void ConfigureDbContext(DbContextOptionsBuilder options)
+        {
+            string connectionString = Configuration.GetConnectionString("DefaultConnection");
+            if (Configuration["DatabaseProvider"] == "MariaDB")
+            {
+                options.UseMySql(connectionString, new MariaDbServerVersion(new Version(10, 11)), mySql => mySql.SchemaBehavior(MySqlSchemaBehavior.Ignore));
+            }
+            else
+            {
+                options.UseSqlServer(connectionString);
+            }
+        }
         #endregion
     }
 }

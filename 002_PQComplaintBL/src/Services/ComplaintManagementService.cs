@@ -1095,4 +1095,38 @@ namespace PQComplaintBL.Services
         public List<Dictionary<string, object>> remarks { get; set; }
         public List<Dictionary<string, object>> feedback { get; set; }
     }
+
+    public class SimpleResponse
+    {
+        public string responseCode { get; set; }
+        public string responseMessage { get; set; }
+    }
+
+    public class ComplaintStatusResponse
+    {
+        public string responseCode { get; set; }
+        public string responseMessage { get; set; }
+        public List<Dictionary<string, object>> statuses { get; set; } = new List<Dictionary<string, object>>();
+    }
+
+    public class ComplaintResponse
+    {
+        public string responseCode { get; set; }
+        public string responseMessage { get; set; }
+        public List<Dictionary<string, object>> complaints { get; set; } = new List<Dictionary<string, object>>();
+    }
+
+    public class IBCResponse
+    {
+        public string responseCode { get; set; }
+        public string responseMessage { get; set; }
+        public List<Dictionary<string, object>> data { get; set; } = new List<Dictionary<string, object>>();
+    }
+
+    public class workCodeResponse
+    {
+        public string responseCode { get; set; }
+        public string responseMessage { get; set; }
+        public List<Dictionary<string, object>> data { get; set; } = new List<Dictionary<string, object>>();
+    }
 }
