@@ -251,17 +251,12 @@ namespace PQComplaintBL.Services
                         userIdParam.Value = userId;
                         command.Parameters.Add(userIdParam);
 
-                        // The allocation parameter is sent only when a non-empty value is given,
-                        // so null and "" are treated alike. The procedure must then supply its own
-                        // default for @allocatedUserID. Without one, a call without a reassignment
-                        // fails and reports "500".
-                        if (!string.IsNullOrEmpty(allocatedUserId))
-                        {
-                            var allocatedUserIdParam = command.CreateParameter();
-                            allocatedUserIdParam.ParameterName = "@allocatedUserID";
-                            allocatedUserIdParam.Value = allocatedUserId;
-                            command.Parameters.Add(allocatedUserIdParam);
-                        }
+                        // The allocation parameter is always sent. Null and "" are treated alike
+                        // and go as DBNull, which the procedure reads as no reassignment.
+                        var allocatedUserIdParam = command.CreateParameter();
+                        allocatedUserIdParam.ParameterName = "@allocatedUserID";
+                        allocatedUserIdParam.Value = string.IsNullOrEmpty(allocatedUserId) ? DBNull.Value : allocatedUserId;
+                        command.Parameters.Add(allocatedUserIdParam);
 
                         // The affected-row count is not checked. "200" is reported whenever the
                         // procedure runs without throwing, even if no complaint with that ID
