@@ -202,4 +202,104 @@ BEGIN
    ORDER BY u.USER_ID;
 END //
 
+-- Login, remarks and push notifications
+
+-- Password arrives hashed, as AuthTokenService.ComputeHash(UserId, password) makes it.
+CREATE PROCEDURE PermissionList(IN UserId VARCHAR(50), IN Password VARCHAR(200))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM `USER` u WHERE u.USER_ID = UserId AND u.PASSWORD = Password) THEN
+    SELECT 'Invalid credentials' AS responseMessage;
+  ELSE
+    SELECT p.PARENT_ID, p.PERMISSION_ID
+      FROM `USER` u
+      JOIN ROLE_PERMISSION rp ON rp.ROLE_ID = u.ROLE_ID
+      JOIN PERMISSION p ON p.PERMISSION_ID = rp.PERMISSION_ID
+     WHERE u.USER_ID = UserId
+     ORDER BY p.SORT_ORDER, p.PERMISSION_ID;
+    SELECT u.NAME AS UserName, u.EMAIL1 AS Email, u.USER_ID AS userId, u.ROLE_ID AS roleID,
+           u.DOMAIN_GROUP AS domainGroup
+      FROM `USER` u WHERE u.USER_ID = UserId;
+  END IF;
+END //
+
+-- Stores a remark; a non-NULL statusCode becomes the complaint's status.
+CREATE PROCEDURE InsertComplaintRemarks(IN userID VARCHAR(50), IN complaintID INT, IN ibcID INT,
+                                        IN statusCode VARCHAR(5), IN remarks TEXT)
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM Complaints c WHERE c.complaintID = complaintID) THEN
+    SELECT '01' AS ResponseCode, 'Complaint not found.' AS ResponseMessage;
+  ELSE
+    INSERT INTO ComplaintRemarks (complaintID, userID, ibcID, statusCode, remarks, createdDate)
+    VALUES (complaintID, userID, ibcID, statusCode, remarks, NOW());
+    IF statusCode IS NOT NULL THEN
+      UPDATE Complaints c SET c.statusCode = statusCode, c.modifiedDate = NOW()
+       WHERE c.complaintID = complaintID;
+    END IF;
+    SELECT '200' AS ResponseCode, 'Remark saved successfully.' AS ResponseMessage;
+  END IF;
+END //
+
+CREATE PROCEDURE GetDeviceToken(IN employeeID VARCHAR(50))
+BEGIN
+  SELECT d.deviceToken FROM DeviceTokens d WHERE d.employeeID = employeeID ORDER BY d.ID;
+END //
+
+-- Dashboard summaries
+
+CREATE PROCEDURE GetComplaintYearlySummary()
+BEGIN
+  SELECT YEAR(c.createdDate) AS year, MONTH(c.createdDate) AS month, COUNT(*) AS totalComplaints
+    FROM Complaints c
+   GROUP BY YEAR(c.createdDate), MONTH(c.createdDate)
+   ORDER BY year, month;
+END //
+
+CREATE PROCEDURE GetComplaintQuerySummary()
+BEGIN
+  SELECT c.requestType, COUNT(*) AS totalComplaints
+    FROM Complaints c GROUP BY c.requestType ORDER BY c.requestType;
+END //
+
+CREATE PROCEDURE GetComplaintICEFeedbackSummary()
+BEGIN
+  SELECT f.rating, COUNT(*) AS totalFeedback
+    FROM ComplaintFeedback f GROUP BY f.rating ORDER BY f.rating;
+END //
+
+CREATE PROCEDURE GetComplaintAgentPerformance()
+BEGIN
+  SELECT c.userID, COUNT(*) AS totalComplaints, SUM(c.modifiedDate IS NOT NULL) AS updatedComplaints
+    FROM Complaints c GROUP BY c.userID ORDER BY c.userID;
+END //
+
+CREATE PROCEDURE GetComplaintSummaryBySubcategory()
+BEGIN
+  SELECT c.categoryID, cat.categoryName, c.subcategoryID, COUNT(*) AS totalComplaints
+    FROM Complaints c
+    LEFT JOIN ComplaintCategories cat ON cat.categoryID = c.categoryID
+   GROUP BY c.categoryID, cat.categoryName, c.subcategoryID
+   ORDER BY c.categoryID, c.subcategoryID;
+END //
+
+-- The complaints created from fromDate to toDate (both days included), grouped by status or
+-- by category, as reportType names.
+CREATE PROCEDURE GetComplaintDashboardReport(IN fromDate DATE, IN toDate DATE, IN reportType VARCHAR(20))
+BEGIN
+  IF reportType = 'status' THEN
+    SELECT c.statusCode, s.status, COUNT(*) AS totalComplaints
+      FROM Complaints c
+      LEFT JOIN ComplaintStatus s ON s.statusCode = c.statusCode
+     WHERE c.createdDate >= fromDate AND c.createdDate < DATE_ADD(toDate, INTERVAL 1 DAY)
+     GROUP BY c.statusCode, s.status ORDER BY c.statusCode;
+  ELSEIF reportType = 'category' THEN
+    SELECT c.categoryID, cat.categoryName, COUNT(*) AS totalComplaints
+      FROM Complaints c
+      LEFT JOIN ComplaintCategories cat ON cat.categoryID = c.categoryID
+     WHERE c.createdDate >= fromDate AND c.createdDate < DATE_ADD(toDate, INTERVAL 1 DAY)
+     GROUP BY c.categoryID, cat.categoryName ORDER BY c.categoryID;
+  ELSE
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'reportType must be status or category';
+  END IF;
+END //
+
 DELIMITER ;
