@@ -77,12 +77,12 @@ namespace PQComplaintAPI
 
             #region AutoMapper Configurations
 
-            // This configuration is built locally and not registered with the service collection,
-            // so it is not injected anywhere from here.
+            // The mapper built from this configuration is registered once and shared.
             var autoMapperConfig = new MapperConfiguration(cfg =>
             {
                 cfg.AddProfile(new GeneralProfile());
             });
+            services.AddSingleton(autoMapperConfig.CreateMapper());
             #endregion
             #region Adding Swagger
             // https://docs.microsoft.com/en-us/aspnet/core/tutorials/web-api-versioning?view=aspnetcore-6.0                           
@@ -136,15 +136,14 @@ namespace PQComplaintAPI
 
             app.UseHttpsRedirection();
             app.UseStaticFiles();
+            // The AllowAllOrigins policy runs before authentication and authorization, so a
+            // preflight is answered with its CORS headers before either can reject it.
             // UseAuthentication sits before UseRouting, so it runs without endpoint metadata;
             // authorization still runs after routing, as endpoint attributes require.
-            app.UseCors();
+            app.UseCors("AllowAllOrigins");
             app.UseAuthentication();
             app.UseRouting();
             app.UseAuthorization();
-            // This named CORS call runs after routing and before endpoints, so the AllowAllOrigins
-            // policy applies to matched controller routes.
-            app.UseCors("AllowAllOrigins");
 
             app.UseEndpoints(endpoints =>
             {
