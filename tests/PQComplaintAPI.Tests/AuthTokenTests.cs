@@ -20,16 +20,32 @@ public class AuthTokenTests : IClassFixture<ApiFactory>
     public async Task GenerateToken_IssuesATokenOnlyForACodeOfTheConfiguredOAuthToken()
     {
         HttpClient client = _factory.CreateClient();
+        string code = ApiFactory.MakeTokenCode(_factory.Configuration["oAuthToken"]);
+        int logged = RequestLog().Length;
 
-        var issued = await _factory.GenerateTokenAsync(client, ApiFactory.MakeTokenCode(_factory.Configuration["oAuthToken"]));
+        var issued = await _factory.GenerateTokenAsync(client, code);
         var body = await issued.Content.ReadFromJsonAsync<JsonElement>();
         Assert.Equal(HttpStatusCode.OK, issued.StatusCode);
         Assert.Equal("200", body.GetProperty("responseCode").GetString());
         Assert.False(string.IsNullOrEmpty(body.GetProperty("data").GetProperty("token").GetString()));
+        string log = RequestLog().Substring(logged);
+        Assert.Contains("TokenCode=********", log);
+        Assert.DoesNotContain(code, log);
 
         var refused = await _factory.GenerateTokenAsync(client, ApiFactory.MakeTokenCode("some-other-client"));
         Assert.Equal(HttpStatusCode.InternalServerError, refused.StatusCode);
         Assert.Equal("Token generated failed", (await refused.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("responseMessage").GetString());
+    }
+
+    /// <summary>The request log files as they stand, read while the program's logger holds them open.</summary>
+    private static string RequestLog()
+    {
+        string folder = Path.Combine(Directory.GetCurrentDirectory(), "logs");
+        return !Directory.Exists(folder) ? "" : string.Concat(Directory.GetFiles(folder).OrderBy(f => f).Select(path =>
+        {
+            using var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+            return reader.ReadToEnd();
+        }));
     }
 
     [Fact]

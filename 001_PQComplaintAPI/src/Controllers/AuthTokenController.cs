@@ -60,8 +60,8 @@ namespace PQComplaintAPI.Controllers
             Logger seqLogger = LoggerManager.GetSeqLogger(_configuration);
 
             fileLogger.Information("********** Start: GenerateToken **********");
-            // The raw code goes into the log message as given.
-            string Request = "TokenCode=" + tokenCode;
+            // The code is a credential, so like the login password it is logged as a fixed mask.
+            string Request = "TokenCode=********";
 
             try
             {
