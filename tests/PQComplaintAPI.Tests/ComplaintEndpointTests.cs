@@ -72,9 +72,10 @@ public class ComplaintEndpointTests : IClassFixture<ApiFactory>
     }
 
     [Fact]
-    public async Task CategoryRoutes_ListTheUsersComplaintsOfTheirCategory_And404ForAnUnknownUser()
+    public async Task CategoryRoutes_ListTheUsersComplaintsOfTheirCategory_01ForAUserWithNone_And404ForAnUnknownUser()
     {
         await _factory.InsertUserAsync("category-user", "CATEGORY-ROLE");
+        await _factory.InsertUserAsync("category-empty", "CATEGORY-ROLE");
         string[] routes = { "GetElectricityComplaint", "GetBillingComplaint", "GetNewConnectionComplaint", "GetNetMeteringComplaint", "GetSpeekUpComplaint", "GetSafetyHazardComplaint" };
         var ids = new List<int>();
         for (int category = 1; category <= routes.Length; category++)
@@ -87,6 +88,7 @@ public class ComplaintEndpointTests : IClassFixture<ApiFactory>
             var body = await GetAsync(routes[i] + "?userId=category-user");
             Assert.Equal("200", body.GetProperty("responseCode").GetString());
             Assert.Equal(new[] { ids[i].ToString() }, Column(body.GetProperty("complaints"), "complaintID"));
+            Assert.Equal("01", (await GetAsync(routes[i] + "?userId=category-empty")).GetProperty("responseCode").GetString());
         }
 
         var unknown = await GetAsync("GetBillingComplaint?userId=no-such-user");
@@ -117,7 +119,7 @@ public class ComplaintEndpointTests : IClassFixture<ApiFactory>
     }
 
     [Fact]
-    public async Task ReassignmentCandidates_HoldThePermissionAndLeaveOutTheComplaintsOwnUser()
+    public async Task ReassignmentCandidates_HoldThePermissionAndLeaveOutTheComplaintsOwnUser_And01WhenNoneDo()
     {
         await _factory.ScalarAsync("INSERT INTO ROLE_PERMISSION (PERMISSION_ID, ROLE_ID) VALUES ('REASSIGN-PERM', 'REASSIGN-ROLE')");
         await _factory.InsertUserAsync("reassign-owner", "REASSIGN-ROLE");
@@ -129,5 +131,8 @@ public class ComplaintEndpointTests : IClassFixture<ApiFactory>
 
         Assert.Equal("200", body.GetProperty("responseCode").GetString());
         Assert.Equal(new[] { "reassign-other" }, Column(body.GetProperty("complaints"), "userID"));
+
+        var none = await GetAsync($"GetUsersLis-LockedComplaint?complaintId={id}&permissionId=REASSIGN-UNHELD");
+        Assert.Equal("01", none.GetProperty("responseCode").GetString());
     }
 }

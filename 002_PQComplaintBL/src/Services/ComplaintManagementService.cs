@@ -336,15 +336,14 @@ namespace PQComplaintBL.Services
                                 response.complaints.Add(row);
                             }
 
-                            // A call that yields no rows at all is reported as "500" with an empty
-                            // list, not as an empty success. Callers that want "no complaints"
-                            // must have the procedure return at least one row.
+                            // A result with no rows is "01", no complaints. Only a call that
+                            // returns no result at all is reported as "500".
                             if (hasRows && response.complaints.Any())
                             {
                                 response.responseCode = "200";
                                 response.responseMessage = "Complaints retrieved successfully.";
                             }
-                            else if (hasRows)
+                            else if (reader.FieldCount > 0)
                             {
                                 response.responseCode = "01";
                                 response.responseMessage = "No complaints found.";
@@ -429,7 +428,7 @@ namespace PQComplaintBL.Services
                                 response.responseCode = "200";
                                 response.responseMessage = "Complaints retrieved successfully.";
                             }
-                            else if (hasRows)
+                            else if (reader.FieldCount > 0)
                             {
                                 response.responseCode = "01";
                                 response.responseMessage = "No complaints found.";
@@ -510,7 +509,7 @@ namespace PQComplaintBL.Services
                                 response.responseCode = "200";
                                 response.responseMessage = "Complaints retrieved successfully.";
                             }
-                            else if (hasRows)
+                            else if (reader.FieldCount > 0)
                             {
                                 response.responseCode = "01";
                                 response.responseMessage = "No complaints found.";
@@ -591,7 +590,7 @@ namespace PQComplaintBL.Services
                                 response.responseCode = "200";
                                 response.responseMessage = "Complaints retrieved successfully.";
                             }
-                            else if (hasRows)
+                            else if (reader.FieldCount > 0)
                             {
                                 response.responseCode = "01";
                                 response.responseMessage = "No complaints found.";
@@ -676,7 +675,7 @@ namespace PQComplaintBL.Services
                                 response.responseCode = "200";
                                 response.responseMessage = "Complaints retrieved successfully.";
                             }
-                            else if (hasRows)
+                            else if (reader.FieldCount > 0)
                             {
                                 response.responseCode = "01";
                                 response.responseMessage = "No complaints found.";
@@ -760,7 +759,7 @@ namespace PQComplaintBL.Services
                                 response.responseCode = "200";
                                 response.responseMessage = "Complaints retrieved successfully.";
                             }
-                            else if (hasRows)
+                            else if (reader.FieldCount > 0)
                             {
                                 response.responseCode = "01";
                                 response.responseMessage = "No complaints found.";
@@ -1024,14 +1023,14 @@ namespace PQComplaintBL.Services
                                 response.complaints.Add(row);
                             }
 
-                            // No rows at all gives "500" here too, so "no eligible users" only
-                            // comes back as an empty success if the procedure returns something.
+                            // As with the complaint lists, a result with no rows is "01", no
+                            // users, and no result at all is "500".
                             if (hasRows && response.complaints.Any())
                             {
                                 response.responseCode = "200";
                                 response.responseMessage = "Users retrieved successfully.";
                             }
-                            else if (hasRows)
+                            else if (reader.FieldCount > 0)
                             {
                                 response.responseCode = "01";
                                 response.responseMessage = "No users found.";
