@@ -45,7 +45,7 @@ namespace PQComplaintAPI
         {
             services.AddControllers();
             services.AddSharedInfrastructure(Configuration);
-            services.AddDbContext<PQComplaintDbContext>(ConfigureDbContext, ServiceLifetime.Transient);
+            services.AddDbContext<PQComplaintDbContext>(ConfigureDbContext);
             services.AddScoped<TokenAuthFilter>();
 
             #region Enabling CORS
@@ -171,8 +171,8 @@ namespace PQComplaintAPI
 
         /// <summary>
         /// Registers PQComplaintDbContext on the DefaultConnection string: SQL Server, or MariaDB
-        /// when DatabaseProvider is "MariaDB". The context is transient, since every service
-        /// method disposes the connection it takes from its own context.
+        /// when DatabaseProvider is "MariaDB". One context serves each request; it owns its
+        /// connection and closes it when the request ends.
         /// </summary>
         private void ConfigureDbContext(DbContextOptionsBuilder options)
         {

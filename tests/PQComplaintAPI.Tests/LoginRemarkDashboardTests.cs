@@ -104,23 +104,22 @@ public class LoginRemarkDashboardTests : IClassFixture<ApiFactory>
         await _factory.InsertComplaintAsync("dash-agent-2", 5, "DS2", "DASH-OTHER", 9102, new DateTime(2001, 2, 5));
         await _factory.ScalarAsync("INSERT INTO ComplaintFeedback (complaintID, rating, createdDate) VALUES (@a, 5, NOW()), (@b, 5, NOW()), (@b, 3, NOW())", ("@a", first), ("@b", second));
 
-        // Each service method disposes its context's connection, so every call takes a fresh
-        // (transient) service, as each request of the program does.
+        // One service, and so one context and connection, serves every call.
         using var scope = _factory.Services.CreateScope();
-        IDashboardService dashboard() => scope.ServiceProvider.GetRequiredService<IDashboardService>();
+        var dashboard = scope.ServiceProvider.GetRequiredService<IDashboardService>();
 
-        var yearly = await dashboard().GetComplaintYearlySummaryAsync();
+        var yearly = await dashboard.GetComplaintYearlySummaryAsync();
         Assert.Equal("200", yearly.responseCode);
         Assert.Equal(new[] { "1:2", "2:1" }, Counts(yearly.data.Where(r => Convert.ToInt32(r["year"]) == 2001), "month"));
-        Assert.Equal(new[] { "DASH-OTHER:1", "DASH-QUERY:2" }, Counts((await dashboard().GetComplaintQuerySummaryAsync()).data.Where(r => r["requestType"].ToString().StartsWith("DASH-")), "requestType"));
+        Assert.Equal(new[] { "DASH-OTHER:1", "DASH-QUERY:2" }, Counts((await dashboard.GetComplaintQuerySummaryAsync()).data.Where(r => r["requestType"].ToString().StartsWith("DASH-")), "requestType"));
         // Ratings 3 and 5 are this test's alone.
-        Assert.Equal(new[] { "3:1", "5:2" }, Counts((await dashboard().GetComplaintICEFeedbackSummaryAsync()).data.Where(r => Convert.ToInt32(r["rating"]) is 3 or 5), "rating", "totalFeedback"));
-        Assert.Equal(new[] { "dash-agent-1:2", "dash-agent-2:1" }, Counts((await dashboard().GetComplaintAgentPerformanceAsync()).data.Where(r => r["userID"].ToString().StartsWith("dash-")), "userID"));
-        Assert.Equal(new[] { "9101:2", "9102:1" }, Counts((await dashboard().GetComplaintSummaryBySubcategoryAsync()).data.Where(r => Convert.ToInt32(r["subcategoryID"]) > 9100), "subcategoryID"));
-        Assert.Equal(new[] { "DS1:2" }, Counts((await dashboard().GetComplaintDashboardReportAsync("2001-01-01", "2001-01-31", "status")).data, "statusCode"));
-        Assert.Equal(new[] { "2:2", "5:1" }, Counts((await dashboard().GetComplaintDashboardReportAsync("2001-01-01", "2001-02-28", "category")).data, "categoryID"));
+        Assert.Equal(new[] { "3:1", "5:2" }, Counts((await dashboard.GetComplaintICEFeedbackSummaryAsync()).data.Where(r => Convert.ToInt32(r["rating"]) is 3 or 5), "rating", "totalFeedback"));
+        Assert.Equal(new[] { "dash-agent-1:2", "dash-agent-2:1" }, Counts((await dashboard.GetComplaintAgentPerformanceAsync()).data.Where(r => r["userID"].ToString().StartsWith("dash-")), "userID"));
+        Assert.Equal(new[] { "9101:2", "9102:1" }, Counts((await dashboard.GetComplaintSummaryBySubcategoryAsync()).data.Where(r => Convert.ToInt32(r["subcategoryID"]) > 9100), "subcategoryID"));
+        Assert.Equal(new[] { "DS1:2" }, Counts((await dashboard.GetComplaintDashboardReportAsync("2001-01-01", "2001-01-31", "status")).data, "statusCode"));
+        Assert.Equal(new[] { "2:2", "5:1" }, Counts((await dashboard.GetComplaintDashboardReportAsync("2001-01-01", "2001-02-28", "category")).data, "categoryID"));
 
-        Assert.Equal("500", (await dashboard().GetComplaintDashboardReportAsync("01/01/2001", "2001-01-31", "status")).responseCode);
+        Assert.Equal("500", (await dashboard.GetComplaintDashboardReportAsync("01/01/2001", "2001-01-31", "status")).responseCode);
     }
 
     private static string[] Counts(IEnumerable<Dictionary<string, object>> rows, string key, string count = "totalComplaints") =>

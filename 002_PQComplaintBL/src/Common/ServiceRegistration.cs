@@ -14,8 +14,8 @@ namespace PQComplaintBL.Common
         public static void AddSharedInfrastructure(this IServiceCollection services, IConfiguration _config)
         {
             #region Services
-            // Every service is transient, so each resolution gets a new instance, and so does the
-            // DbContext that each is handed (Startup registers it transient).
+            // Every service is transient, so each resolution gets a new instance; the services of
+            // one request share that request's DbContext, which Startup registers.
             services.AddTransient<IUnitOfWork, UnitOfWork>();
             services.AddTransient<IAuthTokenService, AuthTokenService>();
             services.AddTransient<IComplaintManagementService, ComplaintManagementService>();

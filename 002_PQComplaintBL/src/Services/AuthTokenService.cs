@@ -103,10 +103,10 @@ namespace PQComplaintBL.Services
                 // Compute password hash (business rule)
                 string hashedPassword = ComputeHash(request.Id.ToString(), request.Password);
 
-                // Open connection using a scoped connection variable for async ops
-                using (var conn = _dbContext.Database.GetDbConnection())
+                // Open the context's connection; the context closes it when it is disposed
+                var conn = _dbContext.Database.GetDbConnection();
                 {
-                    await conn.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (var command = conn.CreateCommand())
                     {

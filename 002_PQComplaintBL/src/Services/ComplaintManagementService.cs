@@ -47,12 +47,12 @@ namespace PQComplaintBL.Services
 
             try
             {
-                // The connection belongs to the DbContext and is opened by hand here. The using
-                // block closes and disposes it when the block ends, so every method repeats this
-                // open-then-dispose pattern and none keeps a connection between calls.
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                // The connection belongs to the DbContext, which opens it here (or keeps it open
+                // from an earlier call) and closes it when the context is disposed; it is not
+                // disposed here, so later calls on the same context can use it too.
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -117,9 +117,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -205,9 +205,8 @@ namespace PQComplaintBL.Services
                             response.remarks = remarksList;
                             response.feedback = feedbackList;
 
-                            // The response is returned inside the using blocks, so the reader,
-                            // command and connection are all disposed after the values are copied
-                            // out.
+                            // The response is returned inside the using blocks, so the reader
+                            // and command are disposed after the values are copied out.
                             return response;
                         }
                     }
@@ -232,9 +231,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -293,9 +292,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -383,9 +382,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -465,9 +464,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -546,9 +545,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -630,9 +629,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -715,9 +714,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -793,9 +792,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -877,9 +876,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -928,9 +927,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {
@@ -986,9 +985,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {

@@ -53,9 +53,9 @@ namespace PQComplaintBL.Services
 
             try
             {
-                using (DbConnection connection = _dbContext.Database.GetDbConnection())
+                DbConnection connection = _dbContext.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _dbContext.Database.OpenConnectionAsync();
 
                     using (DbCommand command = connection.CreateCommand())
                     {

@@ -31,9 +31,9 @@ namespace PQComplaintBL.Services
         {
             var tokens = new List<string>();
 
-            using (DbConnection connection = _dbContext.Database.GetDbConnection())
+            DbConnection connection = _dbContext.Database.GetDbConnection();
             {
-                await connection.OpenAsync();
+                await _dbContext.Database.OpenConnectionAsync();
 
                 using (DbCommand command = connection.CreateCommand())
                 {
