@@ -51,8 +51,8 @@ namespace PQComplaintAPI.Controllers
         {
 
             var path = HttpContext.Request.Path;
-            double elapsedtima = 0;
-            int byt = 0;
+            double executionTime = 0;
+            int statusCode = 0;
             timerElapsed.StartTimer();
             // Loggers are obtained from configuration on every request, once for the file sink and
             // once for the log server.
@@ -66,10 +66,10 @@ namespace PQComplaintAPI.Controllers
             try
             {
                 TokenResponse response = await _tokenService.GenerateToken(tokenCode);
-                elapsedtima = timerElapsed.StopTimer();
+                executionTime = timerElapsed.StopTimer();
                 // The response has not been written yet, so this reads the default status
                 // (normally 200), not the status this action returns.
-                byt = HttpContext.Response.StatusCode;
+                statusCode = HttpContext.Response.StatusCode;
 
                 // Only the response code and message are logged; the rest of the service's
                 // response stays out of the logs.
@@ -80,7 +80,7 @@ namespace PQComplaintAPI.Controllers
                 });
 
                 fileLogger.Information("HTTP POST {path} responded {code} in {Elapsed} ms - Request: {Request}, Response: {Response}",
-                        path, byt, elapsedtima, Request, Response);
+                        path, statusCode, executionTime, Request, Response);
 
                 // SerializeObject on an anonymous object returns a string, so this branch is not
                 // reached in practice; a null response from the service throws on member access
@@ -92,7 +92,7 @@ namespace PQComplaintAPI.Controllers
                 }
 
                 seqLogger.Information("HTTP POST {path} responded {code} in {Elapsed} ms - Request: {Request}, Response: {Response}",
-                    path, byt, elapsedtima, Request, Response);
+                    path, statusCode, executionTime, Request, Response);
 
                 fileLogger.Information("********** End: GenerateToken **********");
                 return Ok(response);
@@ -100,17 +100,17 @@ namespace PQComplaintAPI.Controllers
             catch (Exception ex)
             {
 
-                elapsedtima = timerElapsed.StopTimer();
-                byt = HttpContext.Response.StatusCode;
+                executionTime = timerElapsed.StopTimer();
+                statusCode = HttpContext.Response.StatusCode;
                 // The stack trace is written only to the two logs; the client gets the generic
                 // failure body below.
-                string Response = $"responseCode={byt}, responseMessage=Token generated successfully, token={JsonConvert.SerializeObject(ex.StackTrace)}";
+                string Response = $"responseCode={statusCode}, responseMessage=Token generated successfully, token={JsonConvert.SerializeObject(ex.StackTrace)}";
 
                 fileLogger.Error("HTTP POST {path} responded {code} in {Elapsed} ms - Request: {Request}, Response: {Response}",
-                        path, byt, elapsedtima, Request, Response);
+                        path, statusCode, executionTime, Request, Response);
 
                 seqLogger.Error("HTTP POST {path} responded {code} in {Elapsed} ms - Request: {Request}, Response: {Response}",
-                        path, byt, elapsedtima, Request, Response);
+                        path, statusCode, executionTime, Request, Response);
 
                 return StatusCode(500, new { responseCode = "01", responseMessage = "Token generated failed" });
 
@@ -141,8 +141,8 @@ namespace PQComplaintAPI.Controllers
                 return StatusCode(500, new { responseCode = "01", responseMessage = "User Validate Failed", error = new List<Permission>() });
             }
             var path = HttpContext.Request.Path;
-            double elapsedtima = 0;
-            int byt = 0;
+            double executionTime = 0;
+            int statusCode = 0;
             timerElapsed.StartTimer();
             Logger fileLogger = LoggerManager.GetFileLogger(_configuration);
             Logger seqLogger = LoggerManager.GetSeqLogger(_configuration);
@@ -150,24 +150,24 @@ namespace PQComplaintAPI.Controllers
             fileLogger.Information("********** Start: LoginAppUser **********");
             // The password is replaced with a fixed mask so the real value never reaches the logs;
             // only the user id is recorded.
-            string onePais = "********";
-            string Request = "Request Model=" + JsonConvert.SerializeObject(new { UserName = model.Id, Password = onePais });
+            string maskedPassword = "********";
+            string Request = "Request Model=" + JsonConvert.SerializeObject(new { UserName = model.Id, Password = maskedPassword });
 
             try
             {
                 // The whole model, including the real password, is passed to the service for
                 // checking.
                 var Result = await _tokenService.ValidateUser(model);
-                elapsedtima = timerElapsed.StopTimer();
-                byt = HttpContext.Response.StatusCode;
+                executionTime = timerElapsed.StopTimer();
+                statusCode = HttpContext.Response.StatusCode;
 
                 string Response = JsonConvert.SerializeObject(new { IsSuccessful =Result.IsSuccessful , responseCode = Result .responseCode, responseMessage = Result.responseMessage, });
 
                 fileLogger.Information("HTTP POST {path} responded {code} in {Elapsed} ms - Request: {Request}, Response: {Response}",
-                        path, byt, elapsedtima, Request, Response);
+                        path, statusCode, executionTime, Request, Response);
 
                 seqLogger.Information("HTTP POST {path} responded {code} in {Elapsed} ms - Request: {Request}, Response: {Response}",
-                    path, byt, elapsedtima, Request, Response);
+                    path, statusCode, executionTime, Request, Response);
 
                 fileLogger.Information("********** End: LoginAppUser **********");
 
@@ -177,17 +177,17 @@ namespace PQComplaintAPI.Controllers
             }
             catch (Exception ex)
             {
-                elapsedtima = timerElapsed.StopTimer();
+                executionTime = timerElapsed.StopTimer();
                 // As with GenerateToken, this is the status before this action sets 500, not the
                 // returned one.
-                byt = HttpContext.Response.StatusCode;
-                string Response = $"responseCode={byt}, responseMessage=Token generated successfully, token={JsonConvert.SerializeObject(ex.StackTrace)}";
+                statusCode = HttpContext.Response.StatusCode;
+                string Response = $"responseCode={statusCode}, responseMessage=Token generated successfully, token={JsonConvert.SerializeObject(ex.StackTrace)}";
 
                 fileLogger.Error("HTTP POST {path} responded {code} in {Elapsed} ms - Request: {Request}, Response: {Response}",
-                        path, byt, elapsedtima, Request, Response);
+                        path, statusCode, executionTime, Request, Response);
 
                 seqLogger.Error("HTTP POST {path} responded {code} in {Elapsed} ms - Request: {Request}, Response: {Response}",
-                        path, byt, elapsedtima, Request, Response);
+                        path, statusCode, executionTime, Request, Response);
 
                 // Unlike the short-password rejection, this failure body carries no error list.
                 return StatusCode(500, new { responseCode = "01", responseMessage = "User Validate Failed" });
