@@ -50,7 +50,7 @@ namespace PQComplaintBL.Services
                     Expires = DateTime.UtcNow.AddHours(24),
                     SigningCredentials = new SigningCredentials(
                        new SymmetricSecurityKey(key),
-                       "http://www.w3.org/2001/04/xmldsig-more#hmac-sha256"
+                       SecurityAlgorithms.HmacSha256Signature
                        )
                 };
                 var token = tokenHandler.CreateToken(tokenDescriptor);
@@ -216,9 +216,9 @@ namespace PQComplaintBL.Services
             tdes.Key = keyArray;
             tdes.Mode = CipherMode.ECB;
             tdes.Padding = PaddingMode.PKCS7;
-            using (TripleDESCryptoServiceProvider tdes1 = tdes)
+            using (tdes)
             {
-                ICryptoTransform cTransform = tdes1.CreateDecryptor();
+                ICryptoTransform cTransform = tdes.CreateDecryptor();
                 byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
                 return Encoding.UTF8.GetString(resultArray);
             }
