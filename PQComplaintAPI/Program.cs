@@ -15,8 +15,8 @@ namespace PQComplaintAPI
             // The bootstrap logger reads appsettings.json from the working directory only, so
             // environment-specific files and command-line overrides do not affect logging set up
             // before the host exists.
-            IConfiguration _configuration = new ConfigurationBuilder().AddJsonFile("appsettings.json").Build();
-            Log.Logger = new LoggerConfiguration().ReadFrom.Configuration(_configuration).CreateLogger();
+            IConfiguration configuration = new ConfigurationBuilder().AddJsonFile("appsettings.json").Build();
+            Log.Logger = new LoggerConfiguration().ReadFrom.Configuration(configuration).CreateLogger();
             try
             {
                 CreateHostBuilder(args).Build().Run();
